@@ -112,13 +112,12 @@ namespace HostMgdReversi
             tr.AddNewlyCreatedDBObject(mesh1, true);
 
             // Loop through the column vertices
-            for (int i = 0; i <= 20; i++)
+            for (int i = 0; i < 20; i++)
             {
                 // Loop through the row vertices
                 for (int j = 0; j < 20; j++)
                 {
-                    // phi steps in 20 increments from 0 to about pi, giving 21 values. The i loop
-                    // runs 0 to 20, so 21 rows of 20 vertices are appended against MSize 20.
+                    // phi steps by pi/19 from 0 to pi, one value for each of the 20 rows of MSize.
                     phi = 0.16534698176788384013762960209531 * i; // aproximately 9.47 degrees in radians
                     tetta = 0.3141592653589793238462643383279 * j; // aproximately 18 degrees in radians 
                     // The disk centre is the cell centre. For x = 3 that is 3*50+25 = 175.
