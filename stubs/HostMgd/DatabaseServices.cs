@@ -1,6 +1,7 @@
 // Stand-in for the CAD host's API: an in-memory drawing, its transactions and its entities.
 // Transactions nest and hand out the objects themselves; a change is kept whether or not its
-// transaction commits. Polyline bulges and widths are taken but not drawn.
+// transaction commits. With no renderer, a polyline's bulges and widths, a mesh's closure and a
+// hatch's pattern are taken but change nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -266,11 +267,9 @@ namespace Teigha.DatabaseServices
 
         public short MSize { get; set; }
         public short NSize { get; set; }
-        internal bool NClosed { get; private set; }
 
         public void MakeNClosed()
         {
-            NClosed = true;
         }
 
         public ObjectId AppendVertex(PolygonMeshVertex vertex)
@@ -322,11 +321,8 @@ namespace Teigha.DatabaseServices
         readonly List<ObjectId> loops = new List<ObjectId>();
         List<Point3d> fill = new List<Point3d>();
 
-        internal string PatternName { get; private set; }
-
         public void SetHatchPattern(HatchPatternType type, string name)
         {
-            PatternName = name;
         }
 
         public void AppendLoop(HatchLoopTypes type, ObjectIdCollection boundary)
