@@ -89,14 +89,14 @@ namespace HostMgdReversi
       {
         PromptEntityResult res = ed.GetEntity(peo);
 
-        if (res.Status == PromptStatus.Cancel)
+        if (res.Status != PromptStatus.OK)
         {
           return ObjectId.Null;
         }
 
-        // A busy cell is ignored and the prompt repeats, so only an empty cell or a cancel leaves
-        // this loop.
-        if (!gamedesk.GameDesc[res.ObjectId].IsBusy)
+        // A busy cell or a hatch that is no board cell is ignored and the prompt repeats, so only
+        // an empty cell or a prompt that does not end OK leaves this loop.
+        if (gamedesk.GameDesc.TryGetValue(res.ObjectId, out Piece cell) && !cell.IsBusy)
         {
           hatchId = res.ObjectId;
         }
