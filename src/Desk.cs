@@ -39,10 +39,10 @@ namespace HostMgdReversi
             mesh1.MSize = 2;
             ms.AppendEntity(mesh1);
             tr.AddNewlyCreatedDBObject(mesh1, true);
-            AddVertexToMesh(mesh1, new Point3d(0, row * 50, -5), tr);
-            AddVertexToMesh(mesh1, new Point3d(0, row * 50, 5), tr);
-            AddVertexToMesh(mesh1, new Point3d(400, row * 50, -5), tr);
-            AddVertexToMesh(mesh1, new Point3d(400, row * 50, 5), tr);
+            AddVertexToMesh(mesh1, new Point3d(0, row * Constants.gridstep, -Constants.linehight), tr);
+            AddVertexToMesh(mesh1, new Point3d(0, row * Constants.gridstep, Constants.linehight), tr);
+            AddVertexToMesh(mesh1, new Point3d(400, row * Constants.gridstep, -Constants.linehight), tr);
+            AddVertexToMesh(mesh1, new Point3d(400, row * Constants.gridstep, Constants.linehight), tr);
         }
 
         private void DrawColumnLine(int col, BlockTableRecord ms, Transaction tr)
@@ -52,10 +52,10 @@ namespace HostMgdReversi
             mesh1.MSize = 2;
             ms.AppendEntity(mesh1);
             tr.AddNewlyCreatedDBObject(mesh1, true);
-            AddVertexToMesh(mesh1, new Point3d(col * 50, 0, -5), tr);
-            AddVertexToMesh(mesh1, new Point3d(col * 50, 0, 5), tr);
-            AddVertexToMesh(mesh1, new Point3d(col * 50, 400, -5), tr);
-            AddVertexToMesh(mesh1, new Point3d(col * 50, 400, 5), tr);
+            AddVertexToMesh(mesh1, new Point3d(col * Constants.gridstep, 0, -Constants.linehight), tr);
+            AddVertexToMesh(mesh1, new Point3d(col * Constants.gridstep, 0, Constants.linehight), tr);
+            AddVertexToMesh(mesh1, new Point3d(col * Constants.gridstep, 400, -Constants.linehight), tr);
+            AddVertexToMesh(mesh1, new Point3d(col * Constants.gridstep, 400, Constants.linehight), tr);
         }
 
         /// <summary>

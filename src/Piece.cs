@@ -121,8 +121,8 @@ namespace HostMgdReversi
                     phi = 0.16534698176788384013762960209531 * i; // aproximately 9.47 degrees in radians
                     tetta = 0.3141592653589793238462643383279 * j; // aproximately 18 degrees in radians 
                     // The disk centre is the cell centre. For x = 3 that is 3*50+25 = 175.
-                    X = x * 50 + 25 + Constants.counter_radius * (Math.Cos(tetta) * Math.Sin(phi));
-                    Y = y * 50 + 25 + Constants.counter_radius * (Math.Sin(tetta) * Math.Sin(phi));
+                    X = x * Constants.gridstep + 25 + Constants.counter_radius * (Math.Cos(tetta) * Math.Sin(phi));
+                    Y = y * Constants.gridstep + 25 + Constants.counter_radius * (Math.Sin(tetta) * Math.Sin(phi));
                     // The factor (0.5·sin(phi)+0.5) flattens the sphere into a lens. At phi = 0, Z
                     // = 22; at phi = pi/2, Z = 0; near phi = pi, Z is about -22 again.
                     Z = Constants.counter_radius * Math.Cos(phi) * (0.5 * Math.Sin(phi) + 0.5);
@@ -150,10 +150,10 @@ namespace HostMgdReversi
             Polyline acPoly = new Polyline(4);
 
             // Add the new object to the block table record and the transaction
-            Point2d p0 = new Point2d(x * 50, y * 50);
-            Point2d p1 = new Point2d(x * 50, y * 50 + 50);
-            Point2d p2 = new Point2d(x * 50 + 50, y * 50 + 50);
-            Point2d p3 = new Point2d(x * 50 + 50, y * 50);
+            Point2d p0 = new Point2d(x * Constants.gridstep, y * Constants.gridstep);
+            Point2d p1 = new Point2d(x * Constants.gridstep, y * Constants.gridstep + Constants.gridstep);
+            Point2d p2 = new Point2d(x * Constants.gridstep + Constants.gridstep, y * Constants.gridstep + Constants.gridstep);
+            Point2d p3 = new Point2d(x * Constants.gridstep + Constants.gridstep, y * Constants.gridstep);
             acPoly.AddVertexAt(0, p0, 0, 0, 0);
             acPoly.AddVertexAt(1, p1, 0, 0, 0);
             acPoly.AddVertexAt(2, p2, 0, 0, 0);
