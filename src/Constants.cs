@@ -12,8 +12,8 @@ namespace HostMgdReversi
         public const short gridstep = 50;
         public const short linehight = 5;
 
-        public static readonly Color HumanColor = Teigha.Colors.Color.FromRgb(6, 108, 190);
+        public static readonly Color HumanColor = Color.FromRgb(6, 108, 190);
         public static readonly Color PcColor = Color.FromRgb(0, 0, 0);
-        public static readonly Color CellColor = Color.FromColorIndex(Teigha.Colors.ColorMethod.ByAci, 252);
+        public static readonly Color CellColor = Color.FromColorIndex(ColorMethod.ByAci, 252);
     }
 }

@@ -84,7 +84,7 @@ namespace HostMgdReversi
       ObjectId hatchId = ObjectId.Null;
       PromptEntityOptions peo = new PromptEntityOptions("Your move. Select cell");
       peo.SetRejectMessage("\nYou should select cell only.");
-      peo.AddAllowedClass(typeof(Teigha.DatabaseServices.Hatch), false);
+      peo.AddAllowedClass(typeof(Hatch), false);
       while (hatchId == ObjectId.Null)
       {
         PromptEntityResult res = ed.GetEntity(peo);
@@ -116,7 +116,7 @@ namespace HostMgdReversi
       while (!good)
       {
         ObjectId hatchId = WaitPlayerAction();
-        if (hatchId == Teigha.DatabaseServices.ObjectId.Null)
+        if (hatchId == ObjectId.Null)
         {
           return TurnResult.Cancel;
         }
