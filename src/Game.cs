@@ -287,7 +287,7 @@ namespace HostMgdReversi
       int humanPlayer = GetCounterCount(ePlayer.Human);
       int pcPlayer = GetCounterCount(ePlayer.PC);
 
-      panel.WhiteScore = humanPlayer.ToString();
+      panel.BlueScore = humanPlayer.ToString();
       panel.BlackScore = pcPlayer.ToString();
 
       if (currPlayer != ePlayer.Empty)

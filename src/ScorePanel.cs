@@ -33,9 +33,8 @@ namespace HostMgdReversi
                 DrawText(new Point3d(-235, 235, 0), "blue:", ms, trans);
                 DrawText(new Point3d(-235, 195, 0), "black:", ms, trans);
                 // The stored ids are the only link to the editable labels. Both counts start at
-                // "2", matching the four starting disks. The field is named white, but its label
-                // sits beside "blue:".
-                white_scoreId = DrawText(new Point3d(-135, 235, 0), "2", ms, trans);
+                // "2", matching the four starting disks.
+                blue_scoreId = DrawText(new Point3d(-135, 235, 0), "2", ms, trans);
                 black_scoreId = DrawText(new Point3d(-135, 195, 0), "2", ms, trans);
                 curr_actionId = DrawText(new Point3d(-256, 315, 0), "Move: blue", ms, trans);
                 leader_Id = DrawText(new Point3d(-256, 80, 0), "Score: draw", ms, trans);
@@ -49,15 +48,15 @@ namespace HostMgdReversi
             }
         }
 
-        public string WhiteScore
+        public string BlueScore
         {
             get
             {
-                return GetText(white_scoreId);
+                return GetText(blue_scoreId);
             }
             set
             {
-                ChangeText(white_scoreId, value);
+                ChangeText(blue_scoreId, value);
             }
 
         }
@@ -173,7 +172,7 @@ namespace HostMgdReversi
             return retId;
         }
 
-        ObjectId white_scoreId = ObjectId.Null;
+        ObjectId blue_scoreId = ObjectId.Null;
         ObjectId black_scoreId = ObjectId.Null;
         ObjectId curr_actionId = ObjectId.Null;
         ObjectId leader_Id = ObjectId.Null;
