@@ -105,8 +105,6 @@ namespace HostMgdReversi
             TransactionManager transMgr = db.TransactionManager;
             using (Transaction trans = transMgr.StartTransaction())
             {
-                BlockTable bt = trans.GetObject(db.BlockTableId, OpenMode.ForRead, false) as BlockTable;
-                BlockTableRecord ms = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite, false) as BlockTableRecord;
                 DBText label = trans.GetObject(labelId, OpenMode.ForWrite, false) as DBText;
                 label.TextString = text;
                 trans.Commit();
@@ -122,8 +120,6 @@ namespace HostMgdReversi
             TransactionManager transMgr = db.TransactionManager;
             using (Transaction trans = transMgr.StartTransaction())
             {
-                BlockTable bt = trans.GetObject(db.BlockTableId, OpenMode.ForRead, false) as BlockTable;
-                BlockTableRecord blk = trans.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForRead, false) as BlockTableRecord;
                 DBText label = trans.GetObject(labelId, OpenMode.ForRead, false) as DBText;
                 return label.TextString;
             }
@@ -134,7 +130,6 @@ namespace HostMgdReversi
         /// </summary>
         private ObjectId DrawText(Point3d insertPoint, string text, BlockTableRecord btr, Transaction tr)
         {
-            TextStyleTable textTable = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForRead, false);
             DBText stringObj = new DBText();
             stringObj.SetDatabaseDefaults();
             stringObj.TextString = text;

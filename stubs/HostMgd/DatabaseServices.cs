@@ -86,7 +86,6 @@ namespace Teigha.DatabaseServices
             BlockTable blocks = new BlockTable();
             blocks.Records[BlockTableRecord.ModelSpace] = ModelSpace.AddTo(this);
             BlockTableId = blocks.AddTo(this);
-            TextStyleTableId = new TextStyleTable().AddTo(this);
             foreach (string name in new[] { "2dWireframe", "Conceptual", "Realistic" })
                 VisualStyles.Entries[name] = new DBObject().AddTo(this);
             VisualStyleDictionaryId = VisualStyles.AddTo(this);
@@ -94,7 +93,6 @@ namespace Teigha.DatabaseServices
 
         public TransactionManager TransactionManager { get; }
         public ObjectId BlockTableId { get; }
-        public ObjectId TextStyleTableId { get; }
         public ObjectId VisualStyleDictionaryId { get; }
         public Point3d Extmin { get; private set; }
         public Point3d Extmax { get; private set; }
@@ -186,10 +184,6 @@ namespace Teigha.DatabaseServices
         {
             return GetEnumerator();
         }
-    }
-
-    public sealed class TextStyleTable : DBObject
-    {
     }
 
     public sealed class DBDictionary : DBObject
