@@ -147,12 +147,12 @@ namespace HostMgdReversi
 
       // Stable sorting means the later OrderBy is the main key: the lowest table weight wins, and
       // the capture count only breaks ties between cells of equal weight.
-      IEnumerable<Piece> bestway = gamedesk.GameDesc.Select(c => new { c = c, cell = c.Value }).
-                                                      Select(c => new { c, count = CanDo(c.c.Value.x, c.c.Value.y, ePlayer.PC, false) }).
-                                                      Where(c => !c.c.cell.IsBusy && c.count > 0).
+      IEnumerable<Piece> bestway = gamedesk.GameDesc.Values.
+                                                      Select(cell => new { cell, count = CanDo(cell.x, cell.y, ePlayer.PC, false) }).
+                                                      Where(c => !c.cell.IsBusy && c.count > 0).
                                                       OrderByDescending(c => c.count).
-                                                      OrderBy(c => table[c.c.cell.x, c.c.cell.y]).
-                                                      Select(c => c.c.cell);
+                                                      OrderBy(c => table[c.cell.x, c.cell.y]).
+                                                      Select(c => c.cell);
 
       // When no empty cell captures anything, the turn is Unable, and Play still hands the move to
       // the human.

@@ -92,8 +92,7 @@ namespace HostMgdReversi
         {
             double phi, tetta, X, Y, Z;
 
-            PolygonMesh mesh1 = null;
-            mesh1 = new PolygonMesh();
+            PolygonMesh mesh1 = new PolygonMesh();
 
             // Set size (must be 3 or greater)
             mesh1.NSize = 20;
