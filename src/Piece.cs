@@ -123,7 +123,7 @@ namespace HostMgdReversi
                     X = x * Constants.gridstep + 25 + Constants.counter_radius * (Math.Cos(tetta) * Math.Sin(phi));
                     Y = y * Constants.gridstep + 25 + Constants.counter_radius * (Math.Sin(tetta) * Math.Sin(phi));
                     // The factor (0.5·sin(phi)+0.5) flattens the sphere into a lens. At phi = 0, Z
-                    // = 22; at phi = pi/2, Z = 0; near phi = pi, Z is about -22 again.
+                    // = 11; at phi = pi/2, Z = 0; near phi = pi, Z is about -11 again.
                     Z = Constants.counter_radius * Math.Cos(phi) * (0.5 * Math.Sin(phi) + 0.5);
                     AddVertexToMesh(mesh1, new Point3d(X, Y, Z), tr);
                 }
