@@ -11,8 +11,8 @@ namespace HostMgdReversi
         [CommandMethod("Play")]
         public void PlayReversiGame()
         {
-            // Game is shown only by its calls. Init runs before PrepareScreen so that the
-            // zoom-to-fit sees whatever Init adds to the drawing.
+            // Init runs before PrepareScreen so that the zoom-to-fit sees whatever Init adds to the
+            // drawing.
             Game game = new Game();
             game.Init();
             PrepareScreen();
